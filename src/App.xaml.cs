@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Security.Authentication;
+using System.Text;
+
+using APIMid.Business;
+using APIMid.Model;
+using APIMid.Utils;
+using log4net;
+
+namespace APIMid
+{
+    internal class AppConfig
+    {
+        private string FileName = "";
+
+        [DllImport("kernel32")]
+        private static extern bool WritePrivateProfileString(string section, string key, string val, string filePath);
+
+        [DllImport("kernel32")]
+        private static extern int GetPrivateProfileString(string section, string key, string def, Byte[] retVal, int size, string filePath);
+
+        public string AutoRun
+        {
+            get { return ReadString("Login", "AutoRun", ""); }
+            set { WriteString("Login", "AutoRun", value); }
+        }
+
+        public string FirstRun
+        {
+            get { return ReadString("Login", "FirstRun", ""); }
+            set { WriteString("Login", "FirstRun", value); }
+        }
+
+        public string ServerIp
+        {
+            get { return ReadString("Server", "ServerIp", ""); }
+            set { WriteString("Server", "ServerIp", value); }
+        }
+
+        public string ServerAddr
+        {
+            get { return ReadString("Server", "ServerAddr", ""); }
+            set { WriteString("Server", "ServerAddr", value); }
+        }
+
+        public string ServerPort
+        {
+            get { return ReadString("Server", "ServerPort", "80"); }
+            set { WriteString("Server", "ServerPort", value); }
+        }
+
+        public string ServerProtocol
+        {
+            get { return ReadString("Server", "ServerProtocol ", "http"); }
+            set { WriteString("Server", "ServerProtocol ", value); }
+        }
+
+        public string Password
+        {
+            get { return Encrypt.DecryptDES(ReadString("Server", "Password", ""), "CHANGEME").Trim(); }
+            set { WriteString("Server", "Password", Encrypt.EncryptDES(value.Trim())); }
+        }
+
+        public string LocalPort
+        {
+            get { return ReadString("Server", "LocalPort ", ""); }
+            set { WriteString("Server", "LocalPort", value); }
+        }
+
+        public string HttpSocketUrl
+        {
+            get
+            {
+                int pos = App.serverAddr.ServerAddr.IndexOf(':');
+                string address;
+                if (pos > 0) address = App.serverAddr.ServerAddr.Substring(0, pos);
+                else address = App.serverAddr.ServerAddr;
+
+                return string.Format(@"{0}://{1}:{2}/", App.serverAddr.ServerProtocol, address, App.serverAddr.ServerPort);
+            }
+        }
+
+        public void WriteString(string Section, string Ident, string Value)
+        {
+            if (!WritePrivateProfileString(Section, Ident, Value, FileName))
+            {
+                App.log.Error("Write ini File error");
+            }
+        }
+
+        //Section=配置节，Ident=配置键,Default=当键值为空时的默认值
+        public string ReadString(string Section, string Ident, string Default)
+        {
+            Byte[] Buffer = new Byte[65535];
+            int bufLen = GetPrivateProfileString(Section, Ident, Default, Buffer, Buffer.GetUpperBound(0), FileName);
+            //必须设定0（系统默认的代码页）的编码方式，否则无法支持中文
+            string s = Encoding.GetEncoding(0).GetString(Buffer);
+            s = s.Substring(0, bufLen);
+            return s.Trim();
+        }
+
+        public AppConfig()
+        {
+            FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "conf.ini");
+            if (!File.Exists(FileName))
+            {
+                StreamWriter writer = new StreamWriter(FileName, false, System.Text.Encoding.Default);
+                try
+                {
+                    writer.Write("#Config");
+                    writer.Close();
+                }
+                catch
+                {
+                    App.log.Error("conf.ini not exist");
+                }
+            }
+        }
+
+        /// <summary>
+        /// 将从文件中读取的服务器的配置参数设置到系统中
+        /// </summary>
+        public void LoadConfig()
+        {
+            App.serverAddr.ServerIp = ServerIp;
+            App.serverAddr.ServerPort = System.Convert.ToInt32(ServerPort);
+            App.serverAddr.ServerAddr = ServerAddr;
+            App.serverAddr.ServerProtocol = ServerProtocol;
+            App.serverAddr.Password = Password;
+            if (LocalPort != "") App.LocalPort = int.Parse(LocalPort);
+        }
+
+        /// <summary>
+        /// 将服务器的配置参数保持到文件中
+        /// </summary>
+        public void SaveConfig()
+        {
+            ServerIp = App.serverAddr.ServerIp;
+            ServerPort = App.serverAddr.ServerPort.ToString();
+            ServerAddr = App.serverAddr.ServerAddr;
+            ServerProtocol = App.serverAddr.ServerProtocol;
+            Password = App.serverAddr.Password;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace APIMid
+{
+    /// <summary>
+    /// Signature for callbacks that receive one message string.
+    /// </summary>
+    public delegate void AddMessageDelegate(string str);
+}
