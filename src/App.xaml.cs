@@ -1,16 +1,106 @@
 using System;
+using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.InteropServices;
 using System.Security.Authentication;
 using System.Text;
 
-using APIMid.Business;
 using APIMid.Model;
 using APIMid.Utils;
 using log4net;
 
 namespace APIMid
 {
+    /// <summary>
+    /// App.xaml 的交互逻辑. Holds the state that every window shares.
+    /// </summary>
+    public partial class App : System.Windows.Application
+    {
+        public static ILog log = LogManager.GetLogger(typeof(App));
+
+        public static ServerIpAddr serverAddr = new ServerIpAddr();
+
+        internal static AppConfig Config;
+
+        /// <summary>
+        /// The port the relay listens on. conf.ini's LocalPort replaces it when set.
+        /// </summary>
+        public static int LocalPort = 8000;
+
+        /// <summary>
+        /// This machine's IPv4 address, sent to the gateway as the relay's address.
+        /// </summary>
+        public static string localIp = GetLocalIp();
+
+        /// <summary>
+        /// 1 is the login dialog, 2 the wizard, 0 the main window.
+        /// </summary>
+        public static int currentWindowOpen;
+
+        public static int currentWizardStep = 1;
+
+        /// <summary>
+        /// Set by CloseDlg: "Min", "Exit", or "" when cancelled.
+        /// </summary>
+        public static string closeMode = "";
+
+        public static bool IsRestartOM;
+
+        public static bool IslinkMccs;
+
+        public static ObservableCollection<Server> controlServer = new ObservableCollection<Server>();
+
+        public static ObservableCollection<Server> MoniServers = new ObservableCollection<Server>();
+
+        public static Server serverModel = new Server();
+
+        /// <summary>
+        /// Remaining slots: one control server and ten monitor servers at most.
+        /// </summary>
+        public static int contolServerNum = 1;
+
+        public static int monitorServerNum = 10;
+
+        public static AddMessageDelegate addMessage;
+
+        public static MainWindow window;
+
+        protected override void OnStartup(System.Windows.StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            log4net.Config.XmlConfigurator.Configure();
+            log.Debug("App start");
+            Config = new AppConfig();
+            Config.LoadConfig();
+            window = new MainWindow();
+            window.Show();
+        }
+
+        /// <summary>
+        /// Deep copy through binary serialization; the model classes are [Serializable].
+        /// </summary>
+        public static T Copy<T>(T obj)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Serialize(stream, obj);
+                stream.Position = 0;
+                return (T)formatter.Deserialize(stream);
+            }
+        }
+
+        private static string GetLocalIp()
+        {
+            IPAddress ip = Dns.GetHostAddresses(Dns.GetHostName()).FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
+            return ip == null ? IPAddress.Loopback.ToString() : ip.ToString();
+        }
+    }
+
     internal class AppConfig
     {
         private string FileName = "";
@@ -65,7 +155,7 @@ namespace APIMid
 
         public string LocalPort
         {
-            get { return ReadString("Server", "LocalPort ", ""); }
+            get { return ReadString("Server", "LocalPort", ""); }
             set { WriteString("Server", "LocalPort", value); }
         }
 
