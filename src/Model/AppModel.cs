@@ -178,4 +178,110 @@ namespace APIMid.Model
             return string.Format("{0}/{1}/{2}", id, line_id, LineNum);
         }
     }
+
+    [Serializable]
+    public class Trunk : INotifyPropertyChanged
+    {
+        public string id { get; set; }
+        public string line_id { get; set; }
+        public string LineNum { get; set; }
+
+        /// <summary>
+        /// 摘机、走机、断电等事件
+        /// </summary>
+        private bool lineStatusEvent;
+        /// <summary>
+        /// 振铃、应答、挂机等事件
+        /// </summary>
+        private bool callStatusEvent;
+        /// <summary>
+        /// 通话记录事件
+        /// </summary>
+        private bool callRecord;
+        /// <summary>
+        /// DTMF按键事件
+        /// </summary>
+        private bool dTMFEvent;
+        /// <summary>
+        /// Answer control before the gateway answers (0x10 in id599)
+        /// </summary>
+        private bool preAnswer;
+        /// <summary>
+        /// Answer control after the gateway answers (0x20 in id599)
+        /// </summary>
+        private bool postAnswer;
+
+        public bool LineStatusEvent
+        {
+            get { return lineStatusEvent; }
+            set
+            {
+                lineStatusEvent = value;
+                if (this.PropertyChanged != null)
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("LineStatusEvent"));
+            }
+        }
+
+        public bool CallStatusEvent
+        {
+            get { return callStatusEvent; }
+            set
+            {
+                callStatusEvent = value;
+                if (this.PropertyChanged != null)
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("CallStatusEvent"));
+            }
+        }
+
+        public bool CallRecord
+        {
+            get { return callRecord; }
+            set
+            {
+                callRecord = value;
+                if (this.PropertyChanged != null)
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("CallRecord"));
+            }
+        }
+
+        public bool DTMFEvent
+        {
+            get { return dTMFEvent; }
+            set
+            {
+                dTMFEvent = value;
+                if (this.PropertyChanged != null)
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("DTMFEvent"));
+            }
+        }
+
+        public bool PreAnswer
+        {
+            get { return preAnswer; }
+            set
+            {
+                preAnswer = value;
+                if (this.PropertyChanged != null)
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("PreAnswer"));
+            }
+        }
+
+        public bool PostAnswer
+        {
+            get { return postAnswer; }
+            set
+            {
+                postAnswer = value;
+                if (this.PropertyChanged != null)
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("PostAnswer"));
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public override string ToString()
+        {
+            return string.Format("{0}/{1}/{2}", id, line_id, LineNum);
+        }
+    }
 }
