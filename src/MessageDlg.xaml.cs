@@ -13,7 +13,6 @@ namespace APIMid
             InitializeComponent();
             
             this.Title = System.Windows.Application.Current.FindResource("strRemd13").ToString();
-            this.DataContext = this;
             imgWarning.Visibility = Visibility.Hidden;
             imgInfo.Visibility = Visibility.Hidden;
             imgQuestion.Visibility = Visibility.Hidden;
