@@ -4,8 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Authentication;
 using System.Text;
 
@@ -16,7 +16,7 @@ using log4net;
 namespace APIMid
 {
     /// <summary>
-    /// App.xaml 的交互逻辑. Holds the state that every window shares.
+    /// Interaction logic for App.xaml. Holds the state that every window shares.
     /// </summary>
     public partial class App : System.Windows.Application
     {

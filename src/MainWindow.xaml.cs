@@ -1799,6 +1799,7 @@ namespace APIMid
             int IdServer = Convert.ToInt32(thisBtn.CommandParameter);
             //删除服务器
             App.controlServer.RemoveAt(IdServer - 1);
+            App.contolServerNum++;
             btnAdd1.IsEnabled = true;
         }
 
