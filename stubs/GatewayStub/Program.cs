@@ -115,23 +115,28 @@ namespace GatewayStub
         {
             MemoryStream data = new MemoryStream();
             byte[] buffer = new byte[4096];
-            while (true)
+            int len;
+            while ((len = stream.Read(buffer, 0, buffer.Length)) > 0)
             {
-                int len = stream.Read(buffer, 0, buffer.Length);
-                if (len <= 0) break;
                 data.Write(buffer, 0, len);
                 string text = Encoding.UTF8.GetString(data.ToArray());
                 int headEnd = HeadEnd(text);
-                if (headEnd < 0) continue;
-                string length = text.Substring(0, headEnd).Split('\n')
-                    .Select(h => h.Split(new[] { ':' }, 2))
-                    .Where(h => h.Length == 2 && h[0].Trim().Equals("Content-Length", StringComparison.OrdinalIgnoreCase))
-                    .Select(h => h[1].Trim()).FirstOrDefault();
-                int bodyLength;
-                if (length == null || !int.TryParse(length, out bodyLength) || Encoding.UTF8.GetByteCount(text) - Encoding.UTF8.GetByteCount(text.Substring(0, headEnd)) >= bodyLength)
+                if (headEnd >= 0 && Encoding.UTF8.GetByteCount(text.Substring(headEnd)) >= ContentLength(text.Substring(0, headEnd)))
                     return text;
             }
             return Encoding.UTF8.GetString(data.ToArray());
+        }
+
+        private static int ContentLength(string head)
+        {
+            foreach (string line in head.Split('\n'))
+            {
+                string[] header = line.Split(new[] { ':' }, 2);
+                int length;
+                if (header.Length == 2 && header[0].Trim().Equals("Content-Length", StringComparison.OrdinalIgnoreCase) && int.TryParse(header[1].Trim(), out length))
+                    return length;
+            }
+            return 0;
         }
 
         /// <summary>
