@@ -62,8 +62,10 @@ namespace APIMid.Utils
         {
             using (TcpClient client = new TcpClient())
             {
-                if (!client.ConnectAsync(uri.Host, uri.Port).Wait(TimeOut))
+                IAsyncResult connect = client.BeginConnect(uri.Host, uri.Port, null, null);
+                if (!connect.AsyncWaitHandle.WaitOne(TimeOut))
                     throw new TimeoutException(string.Format("No answer from {0}:{1}", uri.Host, uri.Port));
+                client.EndConnect(connect);
                 client.SendTimeout = TimeOut;
                 client.ReceiveTimeout = TimeOut;
 
