@@ -87,7 +87,7 @@ namespace APIMid.Utils
             }
             for (int nAddr = 0; nAddr < aAddrs.Length; nAddr++)
             {
-                if (string.IsNullOrEmpty(aAddrs[nAddr]) || Convert.ToUInt16(aAddrs[nAddr]) > 255)
+                if (string.IsNullOrEmpty(aAddrs[nAddr]) || !byte.TryParse(aAddrs[nAddr], out byte part))
                 {
                     invalidIp = true;
                     return false;

@@ -13,6 +13,7 @@ namespace APIMid.Tests
         [InlineData("http://gateway.local:8081/", 2, "gateway.local", 8081)]
         [InlineData("https://127.0.0.2", 3, "127.0.0.2", 80)]
         [InlineData("127.0.0.300", -1, "127.0.0.300", 80)]
+        [InlineData("127.0.0.99999", -1, "127.0.0.99999", 80)]
         [InlineData("gateway", 0, "gateway", 80)]
         public void IsHostAddr_ClassifiesTheLoginAddress(string input, int expected, string expectedAddr, int expectedPort)
         {
