@@ -209,11 +209,11 @@ namespace APIMid
                     btnBackStep.Visibility = Visibility.Visible;
                     break;
                 case 2:     //第二步 OM接入到M 判断是否绑定M成功，并显示M的状态
-                    // An empty address, or one that already contains this machine's IP, needs no
+                    // An empty address, or one whose host is this machine's IP, needs no
                     // takeover decision. The wizard skips step 3 and writes this machine's address
                     // to the gateway directly. This depends on the 605 reply having arrived since
                     // the window loaded.
-                    if (string.IsNullOrWhiteSpace(ServerAddress) || ServerAddress.Contains(App.localIp))
+                    if (string.IsNullOrWhiteSpace(ServerAddress) || ServerAddress.Split(':')[0].Equals(App.localIp))
                     {
                         App.currentWizardStep = 4;
                         OMJiont.Visibility = Visibility.Collapsed;
