@@ -185,16 +185,16 @@ namespace APIMid.Utils
             }
         }
         /// <summary>
-        /// The ping reply status is not inspected. Only an exception from Send makes this return
-        /// false.
+        /// True when the host answers the ping within one second.
         /// </summary>
         public static bool IsPingIP(string strIP)
         {
             try
             {
-                Ping p = new Ping();
-                p.Send(strIP, 1000);
-                return true;
+                using (Ping p = new Ping())
+                {
+                    return p.Send(strIP, 1000).Status == IPStatus.Success;
+                }
             }
             catch
             {
