@@ -582,12 +582,6 @@ namespace APIMid
                 return;
             }
 
-            // This socket is replaced in the canCall branch before it is used, and it is never
-            // closed on the other branches.
-            Socket controlclient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            controlclient.SendTimeout = TimeOut * 1000;
-            controlclient.ReceiveTimeout = TimeOut * 1000;
-
             // The next accept is queued before this connection is handled. Because of that, the
             // Receive calls and the 5-second sleeps below do not block new clients, and each
             // connection is served on its own thread-pool thread.
@@ -669,12 +663,13 @@ namespace APIMid
             }
             else if (canCall)
             {
+                // Only a request relayed to the gateway needs this socket; the finally below
+                // closes it.
+                Socket controlclient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                controlclient.SendTimeout = TimeOut * 1000;
+                controlclient.ReceiveTimeout = TimeOut * 1000;
                 try
                 {
-                    controlclient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    controlclient.SendTimeout = TimeOut * 1000;
-                    controlclient.ReceiveTimeout = TimeOut * 1000;
-
                     rObject.ClearBuffer();
                     int sndLen = client.Receive(rObject.Rcvbuffer, 0, rObject.Rcvbuffer.Length, SocketFlags.None);
                     string send = Encoding.UTF8.GetString(rObject.Rcvbuffer, 0, sndLen);
