@@ -84,6 +84,7 @@ namespace APIMid.Model
             }
             catch
             {
+                Close();
                 Server.RunStatus = Application.Current.FindResource("strAbnormal").ToString();
                 App.log.Debug(string.Format("{0},{1}--{2}", Server.Name, Server.Address, Server.RunStatus));
                 App.window.Dispatcher.BeginInvoke(App.addMessage, string.Format("{0},{1}--{2}", Server.Name, Server.Address, Server.RunStatus));
@@ -129,8 +130,8 @@ namespace APIMid.Model
             }
         }
         /// <summary>
-        /// Does nothing when there is no socket or it is not connected. Otherwise it logs, shuts
-        /// down both directions and closes with a timeout.
+        /// Does nothing when there is no socket. A socket that is not connected is only closed;
+        /// a connected one is logged, shut down in both directions and closed with a timeout.
         /// </summary>
         private void Close()
         {
@@ -141,6 +142,8 @@ namespace APIMid.Model
                 
             if (!client.Connected)
             {
+                client.Close();
+                client = null;
                 return ;
             }
             // RemoteEndPoint is read before Shutdown and Close, because a closed socket throws on
