@@ -186,8 +186,7 @@ namespace APIMid
             Byte[] Buffer = new Byte[65535];
             int bufLen = GetPrivateProfileString(Section, Ident, Default, Buffer, Buffer.GetUpperBound(0), FileName);
             //必须设定0（系统默认的代码页）的编码方式，否则无法支持中文
-            string s = Encoding.GetEncoding(0).GetString(Buffer);
-            s = s.Substring(0, bufLen);
+            string s = Encoding.GetEncoding(0).GetString(Buffer, 0, bufLen);
             return s.Trim();
         }
 
