@@ -88,15 +88,15 @@ namespace APIMid
             {
                 if (App.Config.AutoRun.Equals("yes"))
                 {
+                    AutoRun.RunWhenStart(false, "APIMid", System.Windows.Forms.Application.ExecutablePath);
                     App.Config.AutoRun = "";
                     this.MenuAutoRun.Text = System.Windows.Application.Current.FindResource("strAutoRun").ToString(); 
-                    AutoRun.RunWhenStart(false, "APIMid", System.Windows.Forms.Application.ExecutablePath);
                 }
                 else
                 {
+                    AutoRun.RunWhenStart(true, "APIMid", System.Windows.Forms.Application.ExecutablePath);
                     App.Config.AutoRun = "yes";
                     this.MenuAutoRun.Text = System.Windows.Application.Current.FindResource("strCloseAutoRun").ToString(); 
-                    AutoRun.RunWhenStart(true, "APIMid", System.Windows.Forms.Application.ExecutablePath);
                 }
 
             }
