@@ -881,11 +881,9 @@ namespace APIMid
 
                             if (App.MoniServers.Count > 0)
                             {
-                                // Unlike the control-server loop above, this loop has no
-                                // StartStatus check, so a stopped monitor server still receives
-                                // per-line events it subscribed to.
                                 foreach (Server serv in App.MoniServers)
                                 {
+                                    if (!serv.StartStatus) continue;
                                     bool isSend = false;
                                     foreach (Extension item in serv.AnlogExList)
                                     {
@@ -980,6 +978,7 @@ namespace APIMid
                             {
                                 foreach (Server serv in App.MoniServers)
                                 {
+                                    if (!serv.StartStatus) continue;
                                     bool isSend = false;
                                     foreach (Extension item in serv.AnlogExList)
                                     {
