@@ -380,9 +380,8 @@ namespace APIMid
                 App.log.Error(err);
                 return;
             }
-            // Port 0 passes this check; binding it later picks an ephemeral port instead of a
-            // fixed one.
-            if (App.LocalPort < 0 || App.LocalPort > 65535)
+            // Port 0 would bind to any free port, not a fixed one, so it is refused too.
+            if (App.LocalPort <= 0 || App.LocalPort > 65535)
             {
                 txtBlock1.Visibility = System.Windows.Visibility.Visible;
                 txtBlock1.Text = Application.Current.FindResource("strRemd70").ToString();

@@ -512,9 +512,9 @@ namespace APIMid
 
                 return false;
             }
-            // Convert.ToInt32 accepts negative and very large values, so the range is checked
-            // separately. Port 0 passes this check and binds to any free port.
-            if (App.LocalPort <0 || App.LocalPort >65535)
+            // Convert.ToInt32 accepts 0, negative and very large values, so the range is checked
+            // separately.
+            if (App.LocalPort <=0 || App.LocalPort >65535)
             {
                 txtBlock1.Visibility = Visibility.Visible;
                 txtBlock1.Text = Application.Current.FindResource("strRemd70").ToString();
