@@ -387,16 +387,15 @@ namespace APIMid
                     else                     //监控页Config
                     {
                         label9.Content = Application.Current.FindResource("strRemd58").ToString();
-                        // Hidden rather than Collapsed keeps the layout stable. For a monitor
-                        // server the checkboxes keep their values and are still applied to trunks
-                        // in step 9.
+                        // Hidden rather than Collapsed keeps the layout stable. Step 9 applies the
+                        // checkboxes to a control server's trunks only.
                         checkBeforeAnswer.Visibility = Visibility.Hidden;
                         checkAfterAnswer.Visibility = Visibility.Hidden;
                     }
                     break;
                 case 9:      //第九步 配置服务器OpenAPI是否生效
                     // One checkbox sets all four event kinds on every extension and trunk
-                    // together. The answer flags below apply only to trunks.
+                    // together. The answer flags below apply only to a control server's trunks.
                     foreach (Extension ex in newServ.AnlogExList)
                     {
                         ex.LineStatusEvent = (bool)checkStatusMonitor.IsChecked;
@@ -420,8 +419,8 @@ namespace APIMid
                         tr.CallRecord = (bool)checkStatusMonitor.IsChecked;
                         tr.DTMFEvent = (bool)checkStatusMonitor.IsChecked;
 
-                        tr.PreAnswer = (bool)checkBeforeAnswer.IsChecked;
-                        tr.PostAnswer = (bool)checkAfterAnswer.IsChecked;
+                        tr.PreAnswer = newServ.IsControl && (bool)checkBeforeAnswer.IsChecked;
+                        tr.PostAnswer = newServ.IsControl && (bool)checkAfterAnswer.IsChecked;
                     }
 
                     foreach (Trunk tr in newServ.SIPTrunkList)
@@ -431,8 +430,8 @@ namespace APIMid
                         tr.CallRecord = (bool)checkStatusMonitor.IsChecked;
                         tr.DTMFEvent = (bool)checkStatusMonitor.IsChecked;
 
-                        tr.PreAnswer = (bool)checkBeforeAnswer.IsChecked;
-                        tr.PostAnswer = (bool)checkAfterAnswer.IsChecked;
+                        tr.PreAnswer = newServ.IsControl && (bool)checkBeforeAnswer.IsChecked;
+                        tr.PostAnswer = newServ.IsControl && (bool)checkAfterAnswer.IsChecked;
                     }
 
                     App.currentWizardStep = 10;
