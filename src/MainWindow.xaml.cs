@@ -1233,7 +1233,10 @@ namespace APIMid
         private void Logout()
         {
             App.Config.LocalPort = App.LocalPort.ToString();
-            SaveServers();
+            // Until the login has succeeded no servers are loaded, and saving would empty
+            // Servers.xml.
+            if (m_LoginDlg == null)
+                SaveServers();
             //断开绑定server
             string str1 = App.Config.HttpSocketUrl;
             string str2 = string.Format("xml?method=gw.account.logout&pass={0}", App.serverAddr.Password);
