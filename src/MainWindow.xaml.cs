@@ -796,7 +796,7 @@ namespace APIMid
                         {
                             if (!serv.StartStatus) continue;
                             client = new Client(send, serv);
-                            client.Connet(serv.Address);
+                            client.Connect(serv.Address);
                             client = null;
                         }
                     }
@@ -828,7 +828,7 @@ namespace APIMid
                                 {
                                     if (!serv.StartStatus) continue;
                                     client = new Client(send, serv);
-                                    client.Connet(serv.Address);
+                                    client.Connect(serv.Address);
                                     client = null;
                                 }
                             }
@@ -839,7 +839,7 @@ namespace APIMid
                                 {
                                     if (!serv.StartStatus) continue;
                                     client = new Client(send, serv);
-                                    client.Connet(serv.Address);
+                                    client.Connect(serv.Address);
                                     client = null;
                                 }
                             }
@@ -871,7 +871,7 @@ namespace APIMid
                                     if (isSend)
                                     {
                                         client = new Client(send, serv);
-                                        client.Connet(serv.Address);
+                                        client.Connect(serv.Address);
                                         client = null;
                                     }
                                 }
@@ -903,7 +903,7 @@ namespace APIMid
                                     if (isSend)
                                     {
                                         client = new Client(send, serv);
-                                        client.Connet(serv.Address);
+                                        client.Connect(serv.Address);
                                         client = null;
                                     }
                                 }
@@ -921,7 +921,7 @@ namespace APIMid
                                 {
                                     if (!serv.StartStatus) continue;
                                     client = new Client(send, serv);
-                                    client.Connet(serv.Address);
+                                    client.Connect(serv.Address);
                                     client = null;
                                 }
                             }
@@ -932,7 +932,7 @@ namespace APIMid
                                 {
                                     if (!serv.StartStatus) continue;
                                     client = new Client(send, serv);
-                                    client.Connet(serv.Address);
+                                    client.Connect(serv.Address);
                                     client = null;
                                 }
                             }
@@ -968,7 +968,7 @@ namespace APIMid
                                     if (isSend)
                                     {
                                         client = new Client(send, serv);
-                                        client.Connet(serv.Address);
+                                        client.Connect(serv.Address);
                                         client = null;
                                     }
                                 }
@@ -998,7 +998,7 @@ namespace APIMid
                                     if (isSend)
                                     {
                                         client = new Client(send, serv);
-                                        client.Connet(serv.Address);
+                                        client.Connect(serv.Address);
                                         client = null;
                                     }
                                 }
@@ -1014,7 +1014,7 @@ namespace APIMid
                             {
                                 if (!serv.StartStatus) continue;
                                 client = new Client(send, serv);
-                                client.Connet(serv.Address);
+                                client.Connect(serv.Address);
                                 client = null;
                             }
                         }
@@ -1024,7 +1024,7 @@ namespace APIMid
                             {
                                 if (!serv.StartStatus) continue;
                                 client = new Client(send, serv);
-                                client.Connet(serv.Address);
+                                client.Connect(serv.Address);
                                 client = null;
                             }
                         }
@@ -1111,7 +1111,7 @@ namespace APIMid
                                 if (canSend)
                                 {
                                     client = new Client(send, serv);
-                                    client.Connet(serv.Address);
+                                    client.Connect(serv.Address);
                                     client = null;
                                 }
                             }
@@ -1188,7 +1188,7 @@ namespace APIMid
                                 if (canSend)
                                 {
                                     client = new Client(send, serv);
-                                    client.Connet(serv.Address);
+                                    client.Connect(serv.Address);
                                     client = null;
                                 }
                             }
@@ -1204,7 +1204,7 @@ namespace APIMid
                         {
                             if (!serv.StartStatus) continue;
                             client = new Client(send, serv);
-                            client.Connet(serv.Address);
+                            client.Connect(serv.Address);
                             client = null;
                         }
                     }
@@ -1214,7 +1214,7 @@ namespace APIMid
                         {
                             if (!serv.StartStatus) continue;
                             client = new Client(send, serv);
-                            client.Connet(serv.Address);
+                            client.Connect(serv.Address);
                             client = null;
                         }
                     }

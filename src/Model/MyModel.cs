@@ -53,7 +53,7 @@ namespace APIMid.Model
         /// addr must be "ipv4:port". A host name, a missing port or a bad number throws here and is
         /// reported as abnormal, not propagated.
         /// </summary>
-        public void Connet(String addr)
+        public void Connect(String addr)
         {
             try
             {
@@ -91,7 +91,7 @@ namespace APIMid.Model
             }
         }
         /// <summary>
-        /// Requires client to be connected first by Connet.
+        /// Requires client to be connected first by Connect.
         /// </summary>
         public void SendData()
         {
