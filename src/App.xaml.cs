@@ -61,7 +61,7 @@ namespace APIMid
         /// <summary>
         /// Remaining slots: one control server and ten monitor servers at most.
         /// </summary>
-        public static int contolServerNum = 1;
+        public static int controlServerNum = 1;
 
         public static int monitorServerNum = 10;
 

@@ -437,10 +437,10 @@ namespace APIMid
                 App.controlServer.Add(new_Serv);
                 // This sets the count to 0 rather than decrementing it, so after one add the
                 // control slot is used up. The 1 - Count formula allows only one control server.
-                App.contolServerNum = 0;
+                App.controlServerNum = 0;
             }
 
-            if (App.contolServerNum <= 0)
+            if (App.controlServerNum <= 0)
             {
                 btnAdd1.IsEnabled = false;
             }
@@ -1672,9 +1672,9 @@ namespace APIMid
                         // These are the remaining slots, not the current counts. With 1 control
                         // server loaded, 1 - 1 = 0 disables Add; with 3 monitor servers loaded, 10
                         // - 3 = 7 more can be added.
-                        App.contolServerNum = 1 - App.controlServer.Count;
+                        App.controlServerNum = 1 - App.controlServer.Count;
                         App.monitorServerNum = 10 - App.MoniServers.Count;
-                        if (App.contolServerNum <= 0)
+                        if (App.controlServerNum <= 0)
                         {
                             btnAdd1.IsEnabled = false;
                         }
@@ -1795,7 +1795,7 @@ namespace APIMid
             int IdServer = Convert.ToInt32(thisBtn.CommandParameter);
             //删除服务器
             App.controlServer.RemoveAt(IdServer - 1);
-            App.contolServerNum++;
+            App.controlServerNum++;
             btnAdd1.IsEnabled = true;
         }
 

@@ -310,7 +310,7 @@ namespace APIMid
                                 App.controlServer.Add(newServ);
                                 // Only one control server is allowed: registering one sets the
                                 // remaining control count straight to 0.
-                                App.contolServerNum = 0;
+                                App.controlServerNum = 0;
                             }
                                
                         }
@@ -335,7 +335,7 @@ namespace APIMid
                     btnBackStep.Margin = new Thickness(10, 5, 130, 15);
                     btnNextStep.Margin = new Thickness(10, 5, 20, 15);
                     btnFinishWizard.Visibility = Visibility.Collapsed;
-                    txtBlock4.Text = string.Format(Application.Current.FindResource("strRemd55").ToString(), App.contolServerNum, App.monitorServerNum);
+                    txtBlock4.Text = string.Format(Application.Current.FindResource("strRemd55").ToString(), App.controlServerNum, App.monitorServerNum);
 
 
                     txtServerFeature.Text = string.Format("{0}\n{1}\n{2}\n{3}", Application.Current.FindResource("strRemd71").ToString(), Application.Current.FindResource("strRemd72").ToString(), Application.Current.FindResource("strRemd73").ToString(), Application.Current.FindResource("strRemd74").ToString());
@@ -343,7 +343,7 @@ namespace APIMid
                     // When no slots remain of a type, that type cannot be chosen. If both counts
                     // are 0, neither radio button stays checked, and step 6 creates a monitor
                     // server, because IsChecked for the control button is false.
-                    if (App.contolServerNum <= 0)
+                    if (App.controlServerNum <= 0)
                     {
                         rdoControlServer.IsEnabled = false;
                         rdoControlServer.IsChecked = false;
@@ -446,7 +446,7 @@ namespace APIMid
                         if (!App.controlServer.Contains(newServ))
                         {
                             App.controlServer.Add(newServ);
-                            App.contolServerNum = 0;
+                            App.controlServerNum = 0;
                         }
                     }
                     else
@@ -472,9 +472,9 @@ namespace APIMid
                     btnContinueAdd.Visibility = Visibility.Visible;
                     btnFinishWizard.Visibility = Visibility.Visible;
                     // Figures shown to the user are derived from the limits of one control and ten
-                    // monitor servers. For example contolServerNum=0 and monitorServerNum=7 give 1
+                    // monitor servers. For example controlServerNum=0 and monitorServerNum=7 give 1
                     // used control and 3 used monitor servers.
-                    txtBlock8.Text = string.Format(Application.Current.FindResource("strRemd66").ToString(), 1 - App.contolServerNum, 10 - App.monitorServerNum, App.contolServerNum, App.monitorServerNum);
+                    txtBlock8.Text = string.Format(Application.Current.FindResource("strRemd66").ToString(), 1 - App.controlServerNum, 10 - App.monitorServerNum, App.controlServerNum, App.monitorServerNum);
                     break;
                 case 11:    //第十一步 配置完成
                     break;
@@ -963,9 +963,9 @@ namespace APIMid
             btnBackStep.Visibility = Visibility.Visible;
             btnNextStep.Visibility = Visibility.Visible;
 
-            txtBlock4.Text = string.Format(Application.Current.FindResource("strRemd55").ToString(), App.contolServerNum, App.monitorServerNum);
+            txtBlock4.Text = string.Format(Application.Current.FindResource("strRemd55").ToString(), App.controlServerNum, App.monitorServerNum);
             
-            if (App.contolServerNum <= 0)
+            if (App.controlServerNum <= 0)
             {
                 rdoControlServer.IsEnabled = false;
                 rdoControlServer.IsChecked = false;
