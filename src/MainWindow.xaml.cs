@@ -594,9 +594,9 @@ namespace APIMid
             {
                 foreach (Server serv in App.controlServer)
                 {
-                    string tupple = serv.Address.Split(':')[0];
-                    App.log.Debug(tupple);
-                    if (IsFromHost(client.RemoteEndPoint, tupple))
+                    string host = serv.Address.Split(':')[0];
+                    App.log.Debug(host);
+                    if (IsFromHost(client.RemoteEndPoint, host))
                     {
                         canCall = true;
                         break;
@@ -608,9 +608,9 @@ namespace APIMid
             {
                 foreach (Server serv in App.MoniServers)
                 {
-                    string tupple = serv.Address.Split(':')[0];
-                    App.log.Debug(tupple);
-                    if (IsFromHost(client.RemoteEndPoint, tupple))
+                    string host = serv.Address.Split(':')[0];
+                    App.log.Debug(host);
+                    if (IsFromHost(client.RemoteEndPoint, host))
                     {
                         canCall = true;
                         break;
