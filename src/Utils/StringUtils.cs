@@ -127,9 +127,9 @@ namespace APIMid.Utils
                     }
                     foreach (string strGateway in arrGateways)
                     {
-                        if (IsPingIP(strGateway.ToString()))
+                        if (IsPingIP(strGateway))
                         {
-                            strLocalGateway = strGateway.ToString();
+                            strLocalGateway = strGateway;
                             break;
                         }
                     }
