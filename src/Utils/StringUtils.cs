@@ -159,16 +159,16 @@ namespace APIMid.Utils
                 ManagementObjectCollection queryCollection = query.Get();
                 foreach (ManagementObject mo in queryCollection)
                 {
-                    string[] arrGateways = (string[])mo["IPSubnet"];
-                    if (arrGateways == null)
+                    string[] arrSubnets = (string[])mo["IPSubnet"];
+                    if (arrSubnets == null)
                     {
                         continue;
                     }
-                    foreach (string strGateway in arrGateways)
+                    foreach (string strSubnet in arrSubnets)
                     {
-                        if (strGateway.Length > 0)
+                        if (strSubnet.Length > 0)
                         {
-                            strLocalSubnet = strGateway;
+                            strLocalSubnet = strSubnet;
                             break;
                         }
                     }
