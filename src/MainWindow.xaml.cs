@@ -1266,13 +1266,10 @@ namespace APIMid
 
         private string GetMD5Base(string pwd)
         {
-            string cl = pwd;
-            string temp;
             MD5 md5 = MD5.Create();
-            byte[] bytes = Encoding.UTF8.GetBytes(cl);
+            byte[] bytes = Encoding.UTF8.GetBytes(pwd);
             byte[] result = md5.ComputeHash(bytes, 0, bytes.Length);
-            temp = Convert.ToBase64String(result);
-            return temp;
+            return Convert.ToBase64String(result);
         }
 
         /// <summary>
