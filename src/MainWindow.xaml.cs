@@ -519,12 +519,11 @@ namespace APIMid
 
                 if (!App.IsRestartOM)
                 {
-                    int mb_ret = new MessageDlg(MessageBoxImage.Asterisk, MessageBoxButton.YesNo)
+                    if (new MessageDlg(MessageBoxImage.Asterisk, MessageBoxButton.YesNo)
                      {
                          Title = Application.Current.FindResource("strRemd").ToString(),
                          Message = Application.Current.FindResource("strRemd76").ToString()
-                     }.ShowDialog().GetValueOrDefault() ? 1 : 0;
-                    if (mb_ret == 1)
+                     }.ShowDialog().GetValueOrDefault())
                     {
                         App.log.Debug("App is Restart");
                         App.addMessage.Invoke("App is Restart");
