@@ -497,8 +497,6 @@ namespace APIMid
         /// <returns></returns>
         private Boolean PortBind()
         {
-            string localIp =App.localIp;
-
             try
             {
                 App.LocalPort = Convert.ToInt32(txtBoxLocalPort.Text);
@@ -523,7 +521,7 @@ namespace APIMid
            
             // App.localIp must parse as an IPv4 address. Otherwise Parse throws, and the error is
             // not caught here.
-            IPAddress ip = IPAddress.Parse(localIp);
+            IPAddress ip = IPAddress.Parse(App.localIp);
             IPEndPoint ipe = new IPEndPoint(ip, App.LocalPort);
             Socket sock;
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
