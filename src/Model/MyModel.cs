@@ -112,7 +112,7 @@ namespace APIMid.Model
         {
             try
             {
-                int bytesSent = client.EndSend(ar);
+                client.EndSend(ar);
                 App.log.Debug(string.Format("Sendto[{0}]：\n{1}",client.RemoteEndPoint,Sendstr));
                 App.window.Dispatcher.BeginInvoke(App.addMessage, string.Format("Sendto[{0}]：\n{1}",client.RemoteEndPoint,Sendstr));
                 Server.RunStatus = Application.Current.FindResource("strNormal").ToString();
