@@ -131,7 +131,7 @@ namespace APIMid
                     break;
                 case 3:     //第三步 M的服务状态显示 
                     App.currentWizardStep = 2;
-                    txtBlock2.Text = string.Format(Application.Current.FindResource("strRemd43").ToString());
+                    txtBlock2.Text = Application.Current.FindResource("strRemd43").ToString();
                     rdoRmoveServer.Visibility = Visibility.Collapsed;
                     rdoDropServer.Visibility = Visibility.Collapsed;
                     break;
@@ -140,7 +140,7 @@ namespace APIMid
                     OMJiontComplet.Visibility = Visibility.Collapsed;
                     OMJiont.Visibility = Visibility.Visible;
 
-                    txtBlock2.Text = string.Format(Application.Current.FindResource("strRemd43").ToString());
+                    txtBlock2.Text = Application.Current.FindResource("strRemd43").ToString();
                     rdoRmoveServer.Visibility = Visibility.Collapsed;
                     rdoDropServer.Visibility = Visibility.Collapsed;
                     break;
@@ -203,7 +203,7 @@ namespace APIMid
                     App.currentWizardStep = 2;
                     LocalPortConfig.Visibility = Visibility.Collapsed;
                     OMJiont.Visibility = Visibility.Visible;
-                    txtBlock2.Text = string.Format(Application.Current.FindResource("strRemd43").ToString());
+                    txtBlock2.Text = Application.Current.FindResource("strRemd43").ToString();
                     btnCloseWizard.Visibility = Visibility.Collapsed;
                     btnNextStep.Margin = new Thickness(10, 5, 20, 15);
                     btnBackStep.Visibility = Visibility.Visible;
@@ -223,7 +223,7 @@ namespace APIMid
                     }
                     else
                     {
-                        if (ServerAddress.Equals(string.Format("127.0.0.1:8989")))
+                        if (ServerAddress.Equals("127.0.0.1:8989"))
                         {
                             IsNeeHau = true;
                             txtBlock2.Text = string.Format(Application.Current.FindResource("strRemd44").ToString(),ServerAddress +Application.Current.FindResource("strNeeHau"));
