@@ -22,7 +22,7 @@ namespace APIMid
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            if((!String.IsNullOrEmpty(App.serverAddr.ServerAddr)))
+            if(!String.IsNullOrEmpty(App.serverAddr.ServerAddr))
             {
                 txtServerIP.Text = App.serverAddr.ServerProtocol + "://" + App.serverAddr.ServerAddr + ":" + App.serverAddr.ServerPort.ToString();
                 txtPassword.Password = App.serverAddr.Password;

@@ -1542,7 +1542,7 @@ namespace APIMid
         /// <param name="str"></param>
         private void OnReceiveError(string str)
         {
-            App.log.Debug(("ReceiveError:" + str));
+            App.log.Debug("ReceiveError:" + str);
         }
 
         /// <summary>
@@ -1551,7 +1551,7 @@ namespace APIMid
         /// <param name="xml"></param>
         private void OnReceiveDone(string xml)
         {
-            App.log.Debug(("ReceiveDone:" + xml));
+            App.log.Debug("ReceiveDone:" + xml);
 
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
