@@ -154,16 +154,16 @@ namespace APIMid
         {
             App.log.Debug(String.Format("App.Config.HttpSocketUrl:{0}", App.Config.HttpSocketUrl));
             HttpWebSocket webSocket = new HttpWebSocket();
-            webSocket.ReceiveError = new Action<String>(str =>
+            webSocket.ReceiveError = str =>
             {
                 // Dispatcher.Invoke runs the handlers on the dialog's thread, which they need
                 // because they touch controls.
                 this.Dispatcher.Invoke(new Action<String>(OnLoginError), str);
-            });
-            webSocket.ReceiveDone = new Action<String>(str =>
+            };
+            webSocket.ReceiveDone = str =>
             {
                 this.Dispatcher.Invoke(new Action<String>(OnLoginDone), str);
-            });
+            };
             String url = App.Config.HttpSocketUrl;
             // The password is percent-escaped so characters such as '&' or '=' cannot alter the
             // query string.
