@@ -357,7 +357,7 @@ namespace APIMid
                 case 6:     //第六步 选择服务器类型
                     // Each added server starts as a new copy of the loaded gateway model. Choosing
                     // "continue adding" therefore never reuses the previous newServ.
-                    newServ = APIMid.App.Copy(App.serverModel);
+                    newServ = App.Copy(App.serverModel);
                     newServ.IsControl = (bool)rdoControlServer.IsChecked;
 
                     App.currentWizardStep = 7;
