@@ -11,12 +11,12 @@ namespace APIMid.Utils
         private const string DEFAULT_KEY = "CHANGEME";
 
         //密钥向量，不能更改
-        private static Byte[] Keys = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+        private static Byte[] IV = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
 
         public static string EncryptDES(string encryptString, string encryptKey = DEFAULT_KEY)
         {
             byte[] rgbKey = Encoding.UTF8.GetBytes(encryptKey.Substring(0, 8));
-            byte[] rgbIV = Keys;
+            byte[] rgbIV = IV;
             byte[] inputByteArray = Encoding.UTF8.GetBytes(encryptString);
             using (DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider())
             {
@@ -42,7 +42,7 @@ namespace APIMid.Utils
         {
             if (string.IsNullOrEmpty(decryptString)) return "";
             byte[] rgbKey = Encoding.UTF8.GetBytes(decryptKey.Substring(0, 8));
-            byte[] rgbIV = Keys;
+            byte[] rgbIV = IV;
             try
             {
                 byte[] inputByteArray = Convert.FromBase64String(decryptString);
