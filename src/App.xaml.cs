@@ -149,7 +149,7 @@ namespace APIMid
 
         public string Password
         {
-            get { return Encrypt.DecryptDES(ReadString("Server", "Password", ""), "CHANGEME").Trim(); }
+            get { return Encrypt.DecryptDES(ReadString("Server", "Password", "")).Trim(); }
             set { WriteString("Server", "Password", Encrypt.EncryptDES(value.Trim())); }
         }
 
