@@ -1250,10 +1250,10 @@ namespace APIMid
         {
             // Only a colon after position 0 is treated as a port separator. An address that starts
             // with ':' is used whole.
-            int tt = App.serverAddr.ServerAddr.IndexOf(':');
+            int pos = App.serverAddr.ServerAddr.IndexOf(':');
             string addr;
-            if (tt > 0)
-                addr = App.serverAddr.ServerAddr.Substring(0, tt);
+            if (pos > 0)
+                addr = App.serverAddr.ServerAddr.Substring(0, pos);
             else
                 addr = App.serverAddr.ServerAddr;
             string str = string.Format("{0}://{1}:{2}/", ServerProtocol, addr, ServerPort);
