@@ -1604,10 +1604,10 @@ namespace APIMid
                             // no '-' in the first part, throws; that exception is not caught here
                             // and propagates into the Dispatcher.Invoke made by the ReceiveDone
                             // callback.
-                            string[] ia = xn.InnerText.Split('/');
-                            ext.id = ia[0].Split('-')[1];
-                            ext.line_id = ia[1];
-                            ext.LineNum = ia[2];
+                            string[] parts = xn.InnerText.Split('/');
+                            ext.id = parts[0].Split('-')[1];
+                            ext.line_id = parts[1];
+                            ext.LineNum = parts[2];
 
                             App.serverModel.AnlogExList.Add(ext);
                         }
@@ -1620,10 +1620,10 @@ namespace APIMid
                         foreach (XmlNode xn in list)
                         {
                             Trunk trunk = new Trunk();
-                            string[] ia = xn.InnerText.Split('/');
-                            trunk.id = ia[0].Split('-')[1];
-                            trunk.line_id = ia[1];
-                            trunk.LineNum = ia[2];
+                            string[] parts = xn.InnerText.Split('/');
+                            trunk.id = parts[0].Split('-')[1];
+                            trunk.line_id = parts[1];
+                            trunk.LineNum = parts[2];
 
                             App.serverModel.AnlogTrunkList.Add(trunk);
                         }
@@ -1636,10 +1636,10 @@ namespace APIMid
                         foreach (XmlNode xn in list)
                         {
                             Extension ext = new Extension();
-                            string[] ia = xn.InnerText.Split('/');
-                            ext.id = ia[0].Split('-')[1];
-                            ext.line_id = ia[1];
-                            ext.LineNum = ia[2];
+                            string[] parts = xn.InnerText.Split('/');
+                            ext.id = parts[0].Split('-')[1];
+                            ext.line_id = parts[1];
+                            ext.LineNum = parts[2];
 
                             App.serverModel.IPExList.Add(ext);
                         }
@@ -1652,10 +1652,10 @@ namespace APIMid
                         foreach (XmlNode xn in list)
                         {
                             Trunk trunk = new Trunk();
-                            string[] ia = xn.InnerText.Split('/');
-                            trunk.id = ia[0].Split('-')[1];
-                            trunk.line_id = ia[1];
-                            trunk.LineNum = ia[2];
+                            string[] parts = xn.InnerText.Split('/');
+                            trunk.id = parts[0].Split('-')[1];
+                            trunk.line_id = parts[1];
+                            trunk.LineNum = parts[2];
 
                             App.serverModel.SIPTrunkList.Add(trunk);
                         }
