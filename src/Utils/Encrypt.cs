@@ -32,7 +32,7 @@ namespace APIMid.Utils
             }
         }
 
-        /**//// <summary>
+        /// <summary>
         /// DES解密字符串
         /// </summary>
         /// <param name="decryptString">待解密的字符串</param>
