@@ -87,7 +87,7 @@ namespace APIMid.Utils
             }
             for (int nAddr = 0; nAddr < aAddrs.Length; nAddr++)
             {
-                if (string.IsNullOrEmpty(aAddrs[nAddr]) || !byte.TryParse(aAddrs[nAddr], out byte part))
+                if (!byte.TryParse(aAddrs[nAddr], out _))
                 {
                     invalidIp = true;
                     return false;
